@@ -54,6 +54,8 @@ namespace TeldaRa
             CustomCard.BuildCard<Uppercut>();
             CustomCard.BuildCard<MagneticHoverbombs>();
             CustomCard.BuildCard<Vampire>();
+            CustomCard.BuildCard<OneInTheChamber>();
+            CustomCard.BuildCard<Fisherman>();
             // Local time as hours, minutes and seconds, e.g. 14:05:09.
             Logger.LogInfo($"{ModName} v{Version} loaded at {DateTime.Now:HH:mm:ss}");
 
