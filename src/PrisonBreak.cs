@@ -252,8 +252,8 @@ namespace TeldaRa
             target = GetComponent<Player>();
             stats = GetComponent<CharacterStatModifiers>();
             holding = GetComponent<Holding>();
-            // force records the current gun as already seen, so the next ApplyFactors takes the
-            // same-gun branch and the original damage is never stamped for it.
+            // force forgets which gun was stamped, so the next ApplyFactors stamps the original
+            // damage of the current gun before changing it.
             ResolveGun(force: true);
         }
 
@@ -338,7 +338,7 @@ namespace TeldaRa
             if (force)
             {
                 currentGun = newGun;
-                lastAppliedGun = currentGun;
+                lastAppliedGun = null;
                 return;
             }
 
