@@ -141,7 +141,7 @@ public class Host
                 if (a.Length < 2) throw new CommandError("usage: find NAME");
                 var name = string.Join(" ", a.Skip(1));
                 var found = Resources.FindObjectsOfTypeAll<GameObject>().Where(g => g.name == name && g.activeInHierarchy).ToList();
-                output.WriteLine(found.Count + " " + name + (found.Count == 0 ? "" : " at " + string.Join(" ", found.Select(g => (Vector2)g.transform.position))));
+                output.WriteLine(found.Count + " " + name + (found.Count == 0 || found.Count > 5 ? "" : " at " + string.Join(" ", found.Select(g => (Vector2)g.transform.position))));
                 break;
             case "camera":
                 output.WriteLine("camera rotation z " + Camera.main.transform.eulerAngles.z.ToString("0.##", CultureInfo.InvariantCulture));
