@@ -290,9 +290,10 @@ namespace TeldaRa
                 if (target.data && target.data.healthHandler)
                 {
                     // The owner is passed as the damaging player and no weapon object is passed;
-                    // the amount is Vector2.one scaled by this frame's damage.
+                    // the amount is a unit vector scaled by this frame's damage, so its length is
+                    // that damage.
                     target.data.healthHandler.CallTakeDamage(
-                        Vector2.one * damage,
+                        Vector2.one.normalized * damage,
                         target.transform.position,
                         null,
                         owner,
