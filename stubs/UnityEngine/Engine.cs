@@ -23,7 +23,7 @@ namespace UnityEngine
         /// <summary>Destroys everything and starts the clock again, as a fresh start of the game.</summary>
         public static void Reset()
         {
-            foreach (var go in objects.ToList()) Kill(go, false);
+            foreach (var go in objects.ToList()) if (!go.destroyed) Kill(go, false);
             objects.Clear();
             coroutines.Clear();
             pending.Clear();
@@ -73,7 +73,7 @@ namespace UnityEngine
         private static void Kill(Object obj, bool messages)
         {
             var go = obj as GameObject;
-            if (go == null)
+            if ((object)go == null)
             {
                 var c = (Component)obj;
                 if (messages && c.gameObject.activeInHierarchy && c.awoken)
