@@ -8,7 +8,7 @@ using UnityEngine;
 
 namespace Photon.Pun
 {
-    public enum RpcTarget { All, Others, MasterClient }
+    public enum RpcTarget { All }
 
     [AttributeUsage(AttributeTargets.Method)]
     public class PunRPC : Attribute { }

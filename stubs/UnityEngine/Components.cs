@@ -9,7 +9,7 @@ using System.Linq;
 namespace UnityEngine
 {
     public enum TextureFormat { RGBA32 = 4, ARGB32 = 5 }
-    public enum FilterMode { Point, Bilinear, Trilinear }
+    public enum FilterMode { Point, Bilinear }
     public enum ForceMode2D { Force, Impulse }
     public enum KeyCode { Space = 32, W = 119, UpArrow = 273, JoystickButton0 = 330 }
 

@@ -185,20 +185,15 @@ namespace UnityEngine
         public static float time { get; private set; }
         public static float deltaTime { get; private set; }
         public static float unscaledTime { get; private set; }
-        public static float unscaledDeltaTime { get; private set; }
-        public static float timeScale { get; set; } = 1f;
-        public static int frameCount { get; private set; }
 
         internal static void Advance(float dt)
         {
-            unscaledDeltaTime = dt;
             unscaledTime += dt;
-            deltaTime = dt * timeScale;
-            time += deltaTime;
-            frameCount++;
+            deltaTime = dt;
+            time += dt;
         }
 
-        internal static void Reset() { time = deltaTime = unscaledTime = unscaledDeltaTime = 0f; timeScale = 1f; frameCount = 0; }
+        internal static void Reset() { time = deltaTime = unscaledTime = 0f; }
     }
 
     public enum LogType { Error, Assert, Warning, Log, Exception }
