@@ -19,6 +19,7 @@ using UnityEngine.UI;
 public class Host
 {
     private readonly TextWriter output;
+    private readonly Assembly modAssembly = Assembly.Load(new AssemblyName("TeldaRa"));
 
     public Host(TextWriter output)
     {
@@ -35,7 +36,7 @@ public class Host
 
         // BepInEx adds every [BepInPlugin] class of a plugin assembly to its manager object, which wakes it.
         var manager = new GameObject("BepInEx_Manager");
-        foreach (var type in Assembly.Load(new AssemblyName("TeldaRa")).GetTypes().Where(t => t.GetCustomAttribute<BepInPlugin>() != null))
+        foreach (var type in modAssembly.GetTypes().Where(t => t.GetCustomAttribute<BepInPlugin>() != null))
             manager.AddComponent(type);
         Engine.Flush();
     }
@@ -212,7 +213,6 @@ public class Host
         var rb = p.GetComponent<Rigidbody2D>();
         var block = d.block;
         var parts = new Behaviour[] { d.input, p.GetComponent<PlayerMovement>(), p.GetComponent<PlayerJump>(), d.weaponHandler, block, p.GetComponent<Collider2D>() };
-        var modAssembly = Assembly.Load(new AssemblyName("TeldaRa"));
         output.WriteLine("player " + p.playerID + ": health " + Health(d) + ", position " + (Vector2)p.transform.position + ", velocity " + rb.velocity
             + (d.isGrounded ? ", grounded" : ", in the air"));
         output.WriteLine("  gun: damage " + F(gun.damage) + ", attack speed " + F(gun.attackSpeed) + ", reload time " + F(gun.reloadTime)
