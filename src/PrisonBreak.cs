@@ -358,10 +358,10 @@ namespace TeldaRa
 
         private void ApplyFactors()
         {
-            // Example: 1 stack gives 0.6 movement and 0.3 damage factor, 2 stacks give 0.36 and
-            // 0.09.
+            // Example: 1 stack gives 0.6 movement and 1.3 damage factor, 2 stacks give 0.36 and
+            // 1.69.
             float moveFactor = Mathf.Pow(0.6f, stacks);
-            float dmgMultFactor = Mathf.Pow(0.3f, stacks);
+            float dmgMultFactor = Mathf.Pow(1.3f, stacks); // +30% per copy
 
             if (stats != null)
             {
@@ -387,10 +387,7 @@ namespace TeldaRa
                 {
                     // New gun since previous pass — stamp original and apply fully
                     originalGunDamage = currentGun.damage;
-                    // On a new gun the factor is added to damage, but a stack change on the same
-                    // gun multiplies by the ratio, so the two branches scale damage in different
-                    // ways.
-                    currentGun.damage += dmgMultFactor;
+                    currentGun.damage *= dmgMultFactor;
                     lastAppliedGun = currentGun;
                     appliedDamageFactor = dmgMultFactor;
                     gunDamageStamped = true;

@@ -70,14 +70,6 @@ namespace TeldaRa
                                      HealthHandler health, Gravity gravity, Block block,
                                      CharacterStatModifiers stats)
         {
-            // Add lifesteal
-            if (stats != null)
-            {
-                // Applied through the stats passed to OnAddCard, and skipped when they are null.
-                stats.lifeSteal += 0.75f;
-                Debug.Log($"[Vampire] Direct stats lifesteal now: {stats.lifeSteal}");
-            }
-
             // Create and initialize runtime
             var r = player.gameObject.GetComponent<VampireRuntime>();
             if (!r) r = player.gameObject.AddComponent<VampireRuntime>();

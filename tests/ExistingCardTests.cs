@@ -88,14 +88,20 @@ public class ExistingCardTests
         Assert.Equal(1f, game.GunOf(0).damage, 4);
         game.Run("pick 0 Prison break", "wait 0.6");
         Assert.Equal(0.36f, game.P(1).data.stats.movementSpeed, 4);
-        Assert.Equal(0.39f, game.GunOf(1).damage, 4);
+        Assert.Equal(1.69f, game.GunOf(1).damage, 4);
+        game.Run("remove 0 Prison break", "wait 0.6");
+        Assert.Equal(0.6f, game.P(1).data.stats.movementSpeed, 4);
+        Assert.Equal(1.3f, game.GunOf(1).damage, 4);
     }
 
     [Fact]
     public void PrisonBreakRemovedGivesOpponentsTheirSpeedAndDamageBack()
     {
-        var game = new Game("spawn 0 0", "spawn 6 0", "pick 0 Prison break", "wait 0.6", "pick 0 Prison break", "wait 0.6",
-            "remove 0 Prison break", "remove 0 Prison break", "wait 0.6");
+        var game = new Game("spawn 0 0", "spawn 6 0", "pick 0 Prison break", "pick 0 Prison break", "wait 0.6");
+        Assert.Equal(1.69f, game.GunOf(1).damage, 4);
+        game.Run("remove 0 Prison break", "wait 0.6");
+        Assert.Equal(1.3f, game.GunOf(1).damage, 4);
+        game.Run("remove 0 Prison break", "wait 0.6");
         Assert.Equal(1f, game.P(1).data.stats.movementSpeed, 4);
         Assert.Equal(1f, game.GunOf(1).damage, 4);
     }
@@ -140,12 +146,12 @@ public class ExistingCardTests
     public void VampireBlockDrainsTheNearestOpponentAndHealsTheOwner()
     {
         var game = new Game("spawn 0 0", "spawn 2 0", "pick 0 Vampire", "damage 0 90", "wait 0.1");
-        Assert.Equal(1.5f, game.P(0).data.stats.lifeSteal, 4);
+        Assert.Equal(0.75f, game.P(0).data.stats.lifeSteal, 4);
         Assert.Equal(1.3f, game.P(0).data.block.cdMultiplier, 4);
         Assert.Equal(1, game.Count("VampireFangsIndicator"));
         Assert.Contains("player 0 blocked", game.Run("block 0", "wait 2.2"));
         Assert.InRange(game.P(1).data.health, 59f, 61f);
-        Assert.InRange(game.P(0).data.health, 10f + 40f * 1.5f - 1.5f, 10f + 40f * 1.5f + 1.5f);
+        Assert.InRange(game.P(0).data.health, 10f + 30f - 1.5f, 10f + 30f + 1.5f);
     }
 
     [Fact]
