@@ -85,8 +85,7 @@ namespace TeldaRa
         private const float SyncInterval = 0.5f;
 
         /// <summary>
-        /// The sceneLoaded handler is added here and removed nowhere shown, so calling Init twice
-        /// would run ClearAllDebuffs twice per scene load.
+        /// The sceneLoaded handler is added here and removed in OnDestroy.
         /// </summary>
         public void Init(Player p) { owner = p; if (syncLoop == null) syncLoop = StartCoroutine(SyncCoroutine()); SceneManager.sceneLoaded += OnSceneLoaded; }
 
@@ -148,7 +147,7 @@ namespace TeldaRa
             }
         }
 
-        private void OnDestroy() { ClearAllDebuffs(); if (syncLoop != null) { StopCoroutine(syncLoop); syncLoop = null; } }
+        private void OnDestroy() { SceneManager.sceneLoaded -= OnSceneLoaded; ClearAllDebuffs(); if (syncLoop != null) { StopCoroutine(syncLoop); syncLoop = null; } }
 
         private void ClearAllDebuffs()
         {
@@ -286,17 +285,20 @@ namespace TeldaRa
 
             if (currentGun != null)
             {
+                // A gun not debuffed yet (a new or switched gun) takes the full totals, not the
+                // step from the last totals.
+                bool newGun = lastAppliedGun != currentGun;
                 // Rebuilds the undebuffed damage so that removal can restore it exactly and not by
                 // multiplying back.
                 gunStampBeforeDamage = (hasApplied && lastAppliedGun == currentGun && appliedDownFactor != 0f)
                     ? currentGun.damage / appliedDownFactor
                     : currentGun.damage;
                 gunStampRef = currentGun;
-                currentGun.damage *= mulDown;      // -20% DAMAGE
+                currentGun.damage *= newGun ? total03_DamageOrBlast : mulDown; // -20% DAMAGE
                 gunStampAfterDamage  = currentGun.damage;
 
                 // Reload time is stretched while bullet speed is left alone.
-                currentGun.reloadTime *= mulUp;    // +20% RELOAD ONLY (no bulletSpeed, no projectile speed)
+                currentGun.reloadTime *= newGun ? total12_ReloadOrCd : mulUp; // +20% RELOAD ONLY (no bulletSpeed, no projectile speed)
                 lastAppliedGun = currentGun;
             }
 

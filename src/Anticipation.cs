@@ -98,7 +98,13 @@ namespace TeldaRa
         {
             if (s_FacePrefab != null) return;
 
+            // The template sits under an inactive holder, so its own Awake never runs (no face at
+            // the world origin, none copied onto bullets), while each copy under a bullet is active.
+            var holder = new GameObject("AB_EvilLaughFaceFxHolder");
+            holder.hideFlags = HideFlags.HideAndDontSave;
+            holder.SetActive(false);
             s_FacePrefab = new GameObject("AB_EvilLaughFaceFx");
+            s_FacePrefab.transform.SetParent(holder.transform, false);
             s_FacePrefab.hideFlags = HideFlags.HideAndDontSave;
             s_FacePrefab.AddComponent<EvilLaughFaceEffect>();
         }

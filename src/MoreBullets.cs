@@ -382,7 +382,9 @@ namespace TeldaRa
 
         public void Bind(Gun g, GunAmmo a)
         {
-            // Rebinding first restores the previous gun's values, unless cleanup was disabled.
+            // Rebinding takes the gun back: cleanup is on again, and the previous values are
+            // restored first.
+            cleanupDisabled = false;
             if (bound) Revert(); // Unapply
             gun = g; ammo = a;
             if (gun && ammo)
@@ -467,6 +469,7 @@ namespace TeldaRa
                 // lost too.
                 ammo.maxAmmo = Mathf.Max(1, baseMaxAmmo);
                 gun.reloadTime = Mathf.Max(0f, baseReloadTime);
+                TryAddGunAmmoDelta(-appliedExtraBullets);
             }
             else
             {
@@ -519,15 +522,15 @@ namespace TeldaRa
                 if (gunAmmoField != null && gunAmmoField.FieldType == typeof(int))
                 {
                     int cur = (int)gunAmmoField.GetValue(gun);
-                    // Current ammo never drops below 1 from this change.
-                    gunAmmoField.SetValue(gun, Mathf.Max(1, cur + delta));
+                    // Current ammo never drops below 0 from this change.
+                    gunAmmoField.SetValue(gun, Mathf.Max(0, cur + delta));
                     return;
                 }
                 if (gunAmmoProp != null && gunAmmoProp.PropertyType == typeof(int) && gunAmmoProp.CanRead)
                 {
                     int cur = (int)gunAmmoProp.GetValue(gun, null);
                     if (gunAmmoProp.CanWrite)
-                        gunAmmoProp.SetValue(gun, Mathf.Max(1, cur + delta), null);
+                        gunAmmoProp.SetValue(gun, Mathf.Max(0, cur + delta), null);
                     return;
                 }
             }

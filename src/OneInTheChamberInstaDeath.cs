@@ -33,6 +33,7 @@ namespace TeldaRa
                 // Subscribe to damage events if available
                 if (health != null)
                 {
+                    health.reviveAction += OnRevive;
                     try
                     {
                         // The event is looked up by name at runtime; if it does not exist, only
@@ -64,6 +65,16 @@ namespace TeldaRa
             }
         }
 
+        /// <summary>
+        /// A revive starts a new life, so both detection paths are armed again.
+        /// </summary>
+        void OnRevive()
+        {
+            isDying = false;
+            lastHealth = data.health;
+            initialized = true;
+        }
+
         void OnTakeDamage()
         {
             if (!initialized || data == null || data.dead || isDying)
@@ -90,7 +101,7 @@ namespace TeldaRa
 
         /// <summary>
         /// isDying makes this run once per life, and clearing initialized afterwards stops both
-        /// detection paths from firing again.
+        /// detection paths from firing again until OnRevive.
         /// </summary>
         void TriggerInstaDeath()
         {
@@ -155,6 +166,7 @@ namespace TeldaRa
             // Unsubscribe from events
             if (health != null)
             {
+                health.reviveAction -= OnRevive;
                 try
                 {
                     var damageEvent = typeof(HealthHandler).GetEvent("TakeDamageAction");

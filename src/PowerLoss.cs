@@ -107,9 +107,10 @@ namespace TeldaRa
             if (gun != null && gun.objectsToSpawn != null)
             {
                 var list = gun.objectsToSpawn.ToList();
-                // Removes every entry pointing at the shared prefab, so one removal drops the
-                // effect added by all stacked copies.
-                list.RemoveAll(o => o != null && o.AddToProjectile == _powerLossPrefab);
+                // Only the first entry pointing at the shared prefab goes, so the other copies
+                // keep theirs.
+                int index = list.FindIndex(o => o != null && o.AddToProjectile == _powerLossPrefab);
+                if (index >= 0) list.RemoveAt(index);
                 gun.objectsToSpawn = list.ToArray();
             }
         }

@@ -344,10 +344,10 @@ namespace TeldaRa
 
             if (newGun != currentGun)
             {
-                // Puts the old gun's stamped damage back before switching, so the old gun does not
-                // keep the modifier.
+                // Divides this debuff's factor out of the old gun before switching, so the old gun
+                // does not keep the modifier and other owners' debuffs on it stay.
                 if (lastAppliedGun != null && gunDamageStamped && originalGunDamage > 0f)
-                    lastAppliedGun.damage = originalGunDamage;
+                    lastAppliedGun.damage *= SafeInv(appliedDamageFactor);
 
                 currentGun = newGun;
                 lastAppliedGun = null;
@@ -412,13 +412,14 @@ namespace TeldaRa
             if (!hasApplied) return;
 
             // Each value is restored only if an original above zero was stamped; the -1 sentinel
-            // means there is nothing to restore.
+            // means there is nothing to restore. Only this debuff's factor is divided out, so
+            // another owner's debuff on the same target keeps its share.
             if (stats != null && moveSpeedStamped && originalMoveSpeed > 0f)
-                stats.movementSpeed = originalMoveSpeed;
+                stats.movementSpeed *= SafeInv(appliedMoveFactor);
 
             // Restore damage on whichever gun we actually mutated, even if currentGun moved on
             if (lastAppliedGun != null && gunDamageStamped && originalGunDamage > 0f)
-                lastAppliedGun.damage = originalGunDamage;
+                lastAppliedGun.damage *= SafeInv(appliedDamageFactor);
 
             appliedMoveFactor = 1f;
             appliedDamageFactor = 1f;

@@ -104,6 +104,10 @@ namespace TeldaRa
     // RayHitEffect attached to projectile
     public class UppercutHitEffect : RayHitEffect
     {
+        // Made on the first hit and shared by every punch, so hits don't pile up textures and
+        // materials.
+        private static Sprite s_punchBallSprite;
+        private static Material s_trailMaterial;
         private Player sourcePlayer;
         private int stacks;
         private float forcePerStack;
@@ -194,7 +198,7 @@ namespace TeldaRa
 
             // Create bright yellow ball sprite
             var spriteRenderer = punchObject.AddComponent<SpriteRenderer>();
-            spriteRenderer.sprite = CreatePunchBallSprite();
+            spriteRenderer.sprite = s_punchBallSprite ? s_punchBallSprite : (s_punchBallSprite = CreatePunchBallSprite());
             spriteRenderer.color = new Color(1f, 1f, 0.3f, 1f); // Bright yellow
             spriteRenderer.sortingOrder = 1000; // Always on top
 
@@ -206,7 +210,7 @@ namespace TeldaRa
             trailRenderer.time = 0.5f;
             trailRenderer.startWidth = 0.8f;
             trailRenderer.endWidth = 0.1f;
-            trailRenderer.material = new Material(Shader.Find("Sprites/Default"));
+            trailRenderer.material = s_trailMaterial ? s_trailMaterial : (s_trailMaterial = new Material(Shader.Find("Sprites/Default")));
             var trailGradient = new Gradient();
             trailGradient.SetKeys(
                 new GradientColorKey[] {
@@ -228,8 +232,7 @@ namespace TeldaRa
 
         private Sprite CreatePunchBallSprite()
         {
-            // A new 64x64 texture is built on every hit: a disc of radius 25.6 px with a 2 px
-            // outline ring.
+            // A 64x64 texture, built once: a disc of radius 25.6 px with a 2 px outline ring.
             int size = 64;
             var texture = new Texture2D(size, size, TextureFormat.RGBA32, false);
             var pixels = new Color[size * size];

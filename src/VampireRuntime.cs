@@ -61,6 +61,8 @@ namespace TeldaRa
         private Player currentTarget;
         private GameObject fangsIndicator;
         private ParticleSystem bloodSplatter;
+        // Made on the first drain and shared by every splatter, so drains don't pile up materials.
+        private static Material s_bloodMaterial;
         /// <summary>
         /// The factor currently folded into block.cdMultiplier, kept so it can be divided back out
         /// before a new one is applied or on cleanup.
@@ -440,7 +442,7 @@ namespace TeldaRa
             var shader = Shader.Find("Sprites/Default");
             if (shader)
             {
-                renderer.material = new Material(shader);
+                renderer.material = s_bloodMaterial ? s_bloodMaterial : (s_bloodMaterial = new Material(shader));
             }
 
             // Set sorting above the player sprite
@@ -477,11 +479,12 @@ namespace TeldaRa
         }
 
         /// <summary>
-        /// Called from every AddStack; the marker starts hidden and only Update turns it on.
+        /// Called from every AddStack, but only the first makes the marker; it starts hidden and
+        /// only Update turns it on.
         /// </summary>
         private void CreateFangsIndicator()
         {
-            if (!owner)
+            if (!owner || fangsIndicator)
                 return;
 
             fangsIndicator = new GameObject("VampireFangsIndicator");

@@ -26,6 +26,7 @@ public class ExistingCardTests
         Assert.Equal(2.5f, game.GunOf(0).damage, 4);
         Assert.Equal(0.5f, game.GunOf(0).projectielSimulatonSpeed, 4);
         game.Run("shoot 0 1", "wait 0.05");
+        Assert.Equal(1, game.Count("evilLaugh_face"));
         var bullet = game.Find("Bullet").transform;
         var face = bullet.GetComponentsInChildren<SpriteRenderer>().Single(r => r.name == "evilLaugh_face" && r.transform.parent == bullet);
         var first = face.sprite;
@@ -79,6 +80,26 @@ public class ExistingCardTests
     }
 
     [Fact]
+    public void AllForOneWeakensAGunTheOpponentSwitchesToAndGivesItBack()
+    {
+        var game = new Game("spawn 0 0", "spawn 6 0", "pick 0 AllForOne", "wait 0.6");
+        var old = game.GunOf(1);
+        var spare = new GameObject("Spare gun");
+        spare.transform.SetParent(game.P(1).transform, false);
+        var gun = spare.AddComponent<Gun>();
+        spare.AddComponent<GunAmmo>();
+        game.P(1).GetComponent<Holding>().holdable = spare.AddComponent<Holdable>();
+        game.Run("wait 0.6");
+        Assert.Equal(1f, old.damage, 4);
+        Assert.Equal(2f, old.reloadTime, 4);
+        Assert.Equal(0.8f, gun.damage, 4);
+        Assert.Equal(2.4f, gun.reloadTime, 4);
+        game.Run("remove 0 AllForOne", "wait 0.6");
+        Assert.Equal(1f, gun.damage, 4);
+        Assert.Equal(2f, gun.reloadTime, 4);
+    }
+
+    [Fact]
     public void PrisonBreakSlowsOpponentsAndChangesTheirDamagePerStack()
     {
         var game = new Game("spawn 0 0", "spawn 6 0", "pick 0 Prison break", "wait 0.6");
@@ -104,6 +125,20 @@ public class ExistingCardTests
         game.Run("remove 0 Prison break", "wait 0.6");
         Assert.Equal(1f, game.P(1).data.stats.movementSpeed, 4);
         Assert.Equal(1f, game.GunOf(1).damage, 4);
+    }
+
+    [Fact]
+    public void PrisonBreakFromTwoOwnersIsTakenBackOneOwnerAtATime()
+    {
+        var game = new Game("spawn 0 0", "spawn 4 0", "spawn 8 0", "pick 0 Prison break", "pick 1 Prison break", "wait 0.6");
+        Assert.Equal(0.36f, game.P(2).data.stats.movementSpeed, 4);
+        Assert.Equal(1.69f, game.GunOf(2).damage, 4);
+        game.Run("remove 0 Prison break", "wait 0.6");
+        Assert.Equal(0.6f, game.P(2).data.stats.movementSpeed, 4);
+        Assert.Equal(1.3f, game.GunOf(2).damage, 4);
+        game.Run("remove 1 Prison break", "wait 0.6");
+        Assert.Equal(1f, game.P(2).data.stats.movementSpeed, 4);
+        Assert.Equal(1f, game.GunOf(2).damage, 4);
     }
 
     [Fact]

@@ -119,6 +119,8 @@ public class PartCardTests
         Assert.Contains("player 0 could not shoot", game.Run("shoot 0 1"));
         game.Run("wait 1.1");
         Assert.Equal(1, game.AmmoOf(0).currentAmmo);
+        game.Run("round", "shoot 0 1", "wait 0.6");
+        Assert.True(game.P(1).data.dead);
     }
 
     [Fact]
