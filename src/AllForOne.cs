@@ -290,7 +290,7 @@ namespace TeldaRa
                 bool newGun = lastAppliedGun != currentGun;
                 // Rebuilds the undebuffed damage so that removal can restore it exactly and not by
                 // multiplying back.
-                gunStampBeforeDamage = (hasApplied && lastAppliedGun == currentGun && appliedDownFactor != 0f)
+                gunStampBeforeDamage = (hasApplied && !newGun && appliedDownFactor != 0f)
                     ? currentGun.damage / appliedDownFactor
                     : currentGun.damage;
                 gunStampRef = currentGun;
