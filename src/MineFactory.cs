@@ -9,7 +9,7 @@ namespace TeldaRa
         /// <summary>
         /// Damage of a shot at gun damage multiplier 1; mine damage scales linearly from it.
         /// </summary>
-        public const float BASE_BULLET_HP = 55f;   // base damage for scaling calculations
+        public const float BASE_BULLET_DAMAGE = 55f;   // base damage for scaling calculations
         /// <summary>
         /// At multiplier 1 a mine deals 55 * 0.7 = 38.5 at its center.
         /// </summary>

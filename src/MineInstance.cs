@@ -10,11 +10,11 @@ namespace TeldaRa
         [HideInInspector] public Player owner;
         [HideInInspector] public Gun ownerGun;
 
-        // Damage snapshot (BASE_BULLET_HP * owner's gun damage)
-        [HideInInspector] public float damageFraction = 0.7f;
-        [HideInInspector] public float damageTuner    = 1f;
-        [HideInInspector] public float baseBulletHp   = 55f;
-        [HideInInspector] public float bulletDamageSnapshot = 55f;
+        // Damage snapshot (BASE_BULLET_DAMAGE * owner's gun damage)
+        [HideInInspector] public float damageFraction = MineFactory.DAMAGE_FRACTION;
+        [HideInInspector] public float damageTuner    = MineFactory.DAMAGE_TUNER;
+        [HideInInspector] public float baseBulletDamage = MineFactory.BASE_BULLET_DAMAGE;
+        [HideInInspector] public float bulletDamageSnapshot = MineFactory.BASE_BULLET_DAMAGE;
 
         [HideInInspector] public SpriteRenderer visual;
         [HideInInspector] public float visualScale = 5f;
@@ -27,7 +27,7 @@ namespace TeldaRa
         private float _triggerRadius;
 
         private const float TriggerScale      = 1.4f; // make explosions happen slightly ahead of visuals
-        private const float ExtraTriggerCm    = 0.45f; // extra margin
+        private const float ExtraTriggerMargin = 0.45f; // extra margin
         private const float PlayerSoftRadius  = 0.2f; // encourages triggering a bit earlier on contact
         private const float BaseRadius        = 2.2f;
 
@@ -55,9 +55,9 @@ namespace TeldaRa
             // With a 0.4-wide sprite the extent is 0.2, giving 0.2 * 1.4 + 0.45 = 0.73; with no
             // renderer, 0.5 * 5 * 1.4 + 0.45 = 3.95.
             if (visual != null)
-                _triggerRadius = Mathf.Max(visual.bounds.extents.x, visual.bounds.extents.y) * TriggerScale + ExtraTriggerCm;
+                _triggerRadius = Mathf.Max(visual.bounds.extents.x, visual.bounds.extents.y) * TriggerScale + ExtraTriggerMargin;
             else
-                _triggerRadius = (0.5f * visualScale) * TriggerScale + ExtraTriggerCm;
+                _triggerRadius = (0.5f * visualScale) * TriggerScale + ExtraTriggerMargin;
         }
 
         private void Update()
@@ -106,7 +106,7 @@ namespace TeldaRa
             MineFactory.SpawnExplosionPS(transform.position, radius);
 
             // Compute explosion damage from the snapshot and 0.7 fraction
-            float baseExplosionHp = bulletDamageSnapshot * damageFraction * damageTuner;
+            float baseExplosionDamage = bulletDamageSnapshot * damageFraction * damageTuner;
 
             // Damage falloff
             var players = PlayerManager.instance.players;
@@ -120,7 +120,7 @@ namespace TeldaRa
                 // More damage at center, less at edge (simple falloff)
                 float falloff   = Mathf.Lerp(1.0f, 0.6f, dist / radius);
                 // At least 1 damage to anyone in range.
-                float dmg       = Mathf.Max(1f, baseExplosionHp * falloff);
+                float dmg       = Mathf.Max(1f, baseExplosionDamage * falloff);
 
                 Vector2 dir = ((Vector2)p.transform.position - (Vector2)transform.position).normalized;
                 // A player exactly on the mine has no direction; push upward so the damage vector
@@ -131,7 +131,7 @@ namespace TeldaRa
                 // owner is credited.
                 p.data.healthHandler.TakeDamage(                    
                     dir * dmg,
-                    (Vector2)transform.position,
+                    transform.position,
                     new Color(1f, 0.25f, 0.05f, 1f),
                     null,
                     owner,

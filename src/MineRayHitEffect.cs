@@ -13,8 +13,8 @@ namespace TeldaRa
             if (_cached) return;
             // The effect sits under the projectile, so the owner and gun are found by walking up
             // its parents; lookups run once per effect.
-            _owner    = base.GetComponentInParent<Player>();
-            _ownerGun = base.GetComponentInParent<Gun>();
+            _owner    = GetComponentInParent<Player>();
+            _ownerGun = GetComponentInParent<Gun>();
             _cached   = true;
         }
 
@@ -23,7 +23,7 @@ namespace TeldaRa
             CacheFromProjectile();
 
             // The mine spawns at the effect's own position.
-            var spawnPos = base.transform.position;
+            var spawnPos = transform.position;
 
             // ---- Spawn a copy of the prefab mine
             var mineGo = Object.Instantiate(MineFactory.GetOrCreateMinePrefab(), spawnPos, Quaternion.identity);
@@ -33,14 +33,14 @@ namespace TeldaRa
             // positive value; with no gun, multiplier 1 is used.
             float gunMul = (_ownerGun != null) ? Mathf.Max(0.05f, _ownerGun.damage) : 1f;
             // Snapshot taken at hit time, so later gun changes don't alter this mine's damage.
-            float bulletDamage = MineFactory.BASE_BULLET_HP * gunMul;
+            float bulletDamage = MineFactory.BASE_BULLET_DAMAGE * gunMul;
 
             var inst = mineGo.GetComponent<MineInstance>();
             inst.owner               = _owner;
             inst.ownerGun            = _ownerGun;
             inst.damageFraction      = MineFactory.DAMAGE_FRACTION;
             inst.damageTuner         = MineFactory.DAMAGE_TUNER;
-            inst.baseBulletHp        = MineFactory.BASE_BULLET_HP;
+            inst.baseBulletDamage    = MineFactory.BASE_BULLET_DAMAGE;
             inst.bulletDamageSnapshot= bulletDamage;
 
             // Arming waits 0.06 s, so a player standing at the impact point isn't hit in the same
