@@ -269,13 +269,13 @@ namespace TeldaRa
         private void ApplyFactors()
         {
             // Stacks compound: 3 copies give 0.8^3 ≈ 0.512 damage and 1.2^3 = 1.728 reload.
-            float total03_DamageOrBlast = Mathf.Pow(0.8f, stacks); // -20% per copy
-            float total12_ReloadOrCd    = Mathf.Pow(1.2f, stacks); // +20% per copy
+            float totalDownFactor = Mathf.Pow(0.8f, stacks); // -20% per copy
+            float totalUpFactor   = Mathf.Pow(1.2f, stacks); // +20% per copy
 
             // Delta from the last applied total, e.g. going from 2 to 3 stacks: 0.512 / 0.64 =
             // 0.8.
-            float mulDown = (appliedDownFactor == 0f) ? total03_DamageOrBlast : (total03_DamageOrBlast / appliedDownFactor);
-            float mulUp   = (appliedUpFactor   == 0f) ? total12_ReloadOrCd    : (total12_ReloadOrCd    / appliedUpFactor);
+            float mulDown = (appliedDownFactor == 0f) ? totalDownFactor : (totalDownFactor / appliedDownFactor);
+            float mulUp   = (appliedUpFactor   == 0f) ? totalUpFactor   : (totalUpFactor   / appliedUpFactor);
 
             if (stats != null)
             {
@@ -294,11 +294,11 @@ namespace TeldaRa
                     ? currentGun.damage / appliedDownFactor
                     : currentGun.damage;
                 gunStampRef = currentGun;
-                currentGun.damage *= newGun ? total03_DamageOrBlast : mulDown; // -20% DAMAGE
+                currentGun.damage *= newGun ? totalDownFactor : mulDown; // -20% DAMAGE
                 gunStampAfterDamage  = currentGun.damage;
 
                 // Reload time is stretched while bullet speed is left alone.
-                currentGun.reloadTime *= newGun ? total12_ReloadOrCd : mulUp; // +20% RELOAD ONLY (no bulletSpeed, no projectile speed)
+                currentGun.reloadTime *= newGun ? totalUpFactor : mulUp; // +20% RELOAD ONLY (no bulletSpeed, no projectile speed)
                 lastAppliedGun = currentGun;
             }
 
@@ -317,8 +317,8 @@ namespace TeldaRa
                 appliedBlock = true;
             }
 
-            appliedDownFactor = total03_DamageOrBlast;
-            appliedUpFactor   = total12_ReloadOrCd;
+            appliedDownFactor = totalDownFactor;
+            appliedUpFactor   = totalUpFactor;
             hasApplied = true;
         }
 
@@ -328,11 +328,11 @@ namespace TeldaRa
 
             // The same inverse of the down factor is used for movement speed, lifesteal and
             // health.
-            float invDmg = (appliedDownFactor == 0f) ? 1f : (1f / appliedDownFactor);
-            float invBlock    = (appliedUpFactor   == 0f) ? 1f : (1f / appliedUpFactor);
+            float invDown  = (appliedDownFactor == 0f) ? 1f : (1f / appliedDownFactor);
+            float invUp    = (appliedUpFactor   == 0f) ? 1f : (1f / appliedUpFactor);
 
             // Stats
-            if (stats != null) { stats.movementSpeed *= invDmg; stats.lifeSteal *= invDmg; }
+            if (stats != null) { stats.movementSpeed *= invDown; stats.lifeSteal *= invDown; }
 
             // Gun
             if (lastAppliedGun != null)
@@ -351,12 +351,12 @@ namespace TeldaRa
                     data.maxHealth = Mathf.Max(1f, hpStampBeforeMax);
                     data.health    = Mathf.Clamp(ratio * data.maxHealth, 0f, data.maxHealth);
                 }
-                else ApplyHpRatio(data, invDmg);
+                else ApplyHpRatio(data, invDown);
             }
 
             // Block
             if (block != null && appliedBlock && Approximately(block.cdMultiplier, blockStampAfter))
-                block.cdMultiplier *= invBlock;
+                block.cdMultiplier *= invUp;
 
             // Reset
             appliedDownFactor = 1f; appliedUpFactor = 1f; hasApplied = false; appliedBlock = false;
@@ -383,7 +383,7 @@ namespace TeldaRa
         /// </summary>
         private static void ApplyHpRatio(CharacterData d, float ratio)
         {
-            float oldMax = Mathf.Max(1f, d.maxHealth);           // <<< protect against 0/1-cap survivors
+            float oldMax = Mathf.Max(1f, d.maxHealth);           // protect against 0/1-cap survivors
             float curHp  = Mathf.Clamp(d.health, 0f, oldMax);
             float fill01 = oldMax > 0f ? Mathf.Clamp01(curHp / oldMax) : 1f;
 
