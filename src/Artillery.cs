@@ -38,15 +38,15 @@ namespace TeldaRa
                 texture.LoadImage(bytes);
                 var sprite = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0.5f, 0.5f), 1);
 
-                var fuckingCard = new GameObject("Artilleryart");
-                var image = fuckingCard.AddComponent<Image>();
+                var artObject = new GameObject("Artilleryart");
+                var image = artObject.AddComponent<Image>();
                 image.sprite = sprite;
                 image.preserveAspect = true;
-                var rt = fuckingCard.GetComponent<RectTransform>();
+                var rt = artObject.GetComponent<RectTransform>();
                 rt.sizeDelta = new Vector2(texture.width * 2f, texture.height * 2f);
 
-                fuckingCard.hideFlags = HideFlags.HideAndDontSave;
-                return fuckingCard;
+                artObject.hideFlags = HideFlags.HideAndDontSave;
+                return artObject;
             }
         }
 

@@ -84,12 +84,12 @@ namespace TeldaRa
         {
             if (!projectile || !owner) return;
 
-            var add = projectile.GetComponent<UppercutHitEffect>();
-            if (!add) add = projectile.AddComponent<UppercutHitEffect>();
+            var hitEffect = projectile.GetComponent<UppercutHitEffect>();
+            if (!hitEffect) hitEffect = projectile.AddComponent<UppercutHitEffect>();
 
             // The stack count is read at firing time. A projectile that already carries the effect
             // gets its existing component re-initialised.
-            add.Init(owner, stacks, UppercutForcePerStack);
+            hitEffect.Init(owner, stacks, UppercutForcePerStack);
         }
 
         private void OnDestroy()
