@@ -244,8 +244,7 @@ namespace TeldaRa
             // Track battle state every update to catch the transition
             try
             {
-                bool battleOngoing = GameManager.instance != null && GameManager.instance.battleOngoing;
-                wasBattleOngoing = battleOngoing;
+                wasBattleOngoing = GameManager.instance != null && GameManager.instance.battleOngoing;
             }
             catch
             {

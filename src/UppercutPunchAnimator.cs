@@ -53,8 +53,7 @@ namespace TeldaRa
             // Example: at half progress, 1 − 0.5^1.5 ≈ 0.65, so the sprite has risen about 1.6 of
             // 2.5 units.
             float moveProgress = 1f - Mathf.Pow(1f - progress, 1.5f); // Ease out effect
-            Vector3 newPos = startPos + Vector3.up * (moveDistance * moveProgress);
-            transform.position = newPos;
+            transform.position = startPos + Vector3.up * (moveDistance * moveProgress);
 
             // Scale animation: Pop out then shrink
             float scale;

@@ -530,7 +530,7 @@ namespace TeldaRa
             // Draw left fang
             for (int y = topY; y <= bottomY; y++)
             {
-                float yProgress = (float)(y - topY) / (float)(bottomY - topY);
+                float yProgress = (float)(y - topY) / (bottomY - topY);
                 // Half-width grows with the row: 0 at y 8 (one pixel), 2 at y 20 where progress is
                 // 0.5 (the left fang spans x 12 to 16), and 4 at y 32. Rows 8 to 15 have progress
                 // below 0.3 and use the gray color.
@@ -550,7 +550,7 @@ namespace TeldaRa
             // Draw right fang
             for (int y = topY; y <= bottomY; y++)
             {
-                float yProgress = (float)(y - topY) / (float)(bottomY - topY);
+                float yProgress = (float)(y - topY) / (bottomY - topY);
                 int halfWidth = (int)(maxWidth * yProgress * 0.5f);
 
                 for (int x = rightFangX - halfWidth; x <= rightFangX + halfWidth; x++)
