@@ -187,7 +187,7 @@ namespace TeldaRa
             if (hitPlayer != null)
                 return HasToReturn.canContinue;
 
-            // 1) Reduce outgoing damage on the projectile carrier.
+            // Reduce outgoing damage on the projectile carrier.
             ProjectileHit ph = GetComponentInParent<ProjectileHit>() ?? GetComponent<ProjectileHit>();
             if (ph != null)
             {
@@ -196,7 +196,7 @@ namespace TeldaRa
                 ph.damage = Mathf.Max(0.01f, ph.damage * perBounceMult);
             }
 
-            // 1.5) Shrink the visible ray clone on each surface hit (uniform scale keeps width/length proportion sane).
+            // Shrink the visible ray clone on each surface hit (uniform scale keeps width/length proportion sane).
             if (sizeScalePerBounce != 1f)
             {
                 Transform root = transform.root;
@@ -211,7 +211,7 @@ namespace TeldaRa
 
             _bounces++;
 
-            // 2) After enough struck surfaces, stop the ray.
+            // After enough struck surfaces, stop the ray.
             if (_bounces >= allowedBounces)
             {
                 Transform root = transform.root;
